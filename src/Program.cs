@@ -17,7 +17,7 @@ namespace Updater360
             var localPath = AppDomain.CurrentDomain.BaseDirectory + "\\";
             // Assumes the updater runs from an "update" subfolder; stripping it gives the install
             // folder. If no such segment exists, both paths are equal.
-            var updatePath = localPath.Replace(@"\update", "");
+            var updatePath = localPath.Replace(Path.DirectorySeparatorChar + "update", "");
             var loaderExe = "Loader360.exe";
 
             if( !File.Exists(updatePath + loaderExe) ) {
