@@ -10,7 +10,7 @@ passed=0 failed=0
 check() { # $1: name; the rest: a command that succeeds when the case holds
   if "${@:2}"; then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAILED: $1"; fi
 }
-install() { # $1: folder; $2, $3: yes to put a Loader in the install, in its update folder
+lay_out() { # $1: folder; $2, $3: yes to put a Loader in the install, in its update folder
   mkdir -p "$1/update"
   cp src/bin/Release/net48/Updater360.exe* "$1/update/"
   echo old > "$1/data.txt"
@@ -24,7 +24,7 @@ update() { # $1: folder; runs its updater, output in $1.out
 }
 
 a=$tmp/a
-install "$a" yes yes
+lay_out "$a" yes yes
 cp "$a/update/Loader360.exe" "$tmp/new.exe"
 "$a/Loader360.exe" > "$tmp/old.log" &
 old=$!
@@ -38,12 +38,12 @@ check update eval '[ $stopped = 137 ] && grep -q started "$tmp/old.log" && [ -n 
 [ -n "$new" ] && kill $new
 
 b=$tmp/b
-install "$b" no yes
+lay_out "$b" no yes
 update "$b"
 check "no installed Loader" eval 'grep -qx "Unable to find the existing Loader." "$b.out" && diff -r "$b" "$b.before"'
 
 c=$tmp/c
-install "$c" yes no
+lay_out "$c" yes no
 update "$c"
 check "no updated Loader" eval 'grep -q "^Unable to find the updated Loader (.*Loader360.exe).$" "$c.out" && diff -r "$c" "$c.before"'
 
