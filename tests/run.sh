@@ -25,7 +25,6 @@ update() { # $1: folder; runs its updater, output in $1.out
 
 a=$tmp/a
 lay_out "$a" yes yes
-cp "$a/update/Loader360.exe" "$tmp/new.exe"
 "$a/Loader360.exe" > "$tmp/old.log" &
 old=$!
 for i in {1..50}; do grep -q started "$tmp/old.log" && break; sleep 0.1; done
@@ -33,7 +32,7 @@ update "$a"
 kill $old 2>/dev/null; wait $old; stopped=$?
 new=$(sed -n 's/^Loader360 started (pid \([0-9]*\)).*/\1/p' "$a.out")
 check update eval '[ $stopped = 137 ] && grep -q started "$tmp/old.log" && [ -n "$new" ] &&
-  [ "$(readlink /proc/$new/exe)" = "$a/Loader360.exe" ] && cmp -s "/proc/$new/exe" "$tmp/new.exe" &&
+  [ "$(readlink /proc/$new/exe)" = "$a/Loader360.exe" ] && cmp -s "/proc/$new/exe" "$a.before/update/Loader360.exe" &&
   [ "$(cat "$a/data.txt")" = new ] && [ "$(ls "$a/update")" = "$(ls "$a.before/update" | grep Updater360)" ]'
 [ -n "$new" ] && kill $new
 
