@@ -60,6 +60,8 @@ namespace Updater360
                 if( currentFile.Contains(@"Updater360.") ) continue;
                 
                 var localDest = updatePath + currentFile.Replace(localPath, "");
+                // Without an update folder both paths are equal and the file is already in place.
+                if( localDest == currentFile ) continue;
                 
                 Console.Write($"Moving {currentFile}...");
                 // File.Move throws if the destination exists, so the old file is deleted first.

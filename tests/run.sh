@@ -19,8 +19,8 @@ lay_out() { # $1: folder; $2, $3: yes to put a Loader in the install, in its upd
   [ "$3" = yes ] && cp "$tmp/Loader360.exe" "$1/update/" && echo >> "$1/update/Loader360.exe"
   cp -r "$1" "$1.before"
 }
-update() { # $1: folder; runs its updater, output in $1.out
-  MONO_IOMAP=all timeout 60 mono "$1/update/Updater360.exe" > "$1.out" 2>&1
+update() { # $1: folder; runs its updater from $2 within it (update/ when not given), output in $1.out
+  MONO_IOMAP=all timeout 60 mono "$1/${2-update/}Updater360.exe" > "$1.out" 2>&1
 }
 
 a=$tmp/a
@@ -45,6 +45,14 @@ c=$tmp/c
 lay_out "$c" yes no
 update "$c"
 check "no updated Loader" eval 'grep -q "^Unable to find the updated Loader (.*Loader360.exe).$" "$c.out" && diff -r "$c" "$c.before"'
+
+d=$tmp/d
+lay_out "$d" yes no
+cp "$d/update/Updater360.exe"* "$d/"
+update "$d" ""
+new=$(sed -n 's/^Loader360 started (pid \([0-9]*\)).*/\1/p' "$d.out")
+check "no update folder" eval '[ -n "$new" ] && cmp -s "$d/Loader360.exe" "$d.before/Loader360.exe" && [ "$(cat "$d/data.txt")" = old ]'
+[ -n "$new" ] && kill $new
 
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
