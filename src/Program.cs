@@ -17,10 +17,10 @@ namespace Updater360
             var localPath = AppDomain.CurrentDomain.BaseDirectory + "\\";
             // Assumes the updater runs from an "update" subfolder; stripping it gives the install
             // folder. If no such segment exists, both paths are equal.
-            var updatePath = localPath.Replace(Path.DirectorySeparatorChar + "update", "");
+            var installPath = localPath.Replace(Path.DirectorySeparatorChar + "update", "");
             var loaderExe = "Loader360.exe";
 
-            if( !File.Exists(updatePath + loaderExe) ) {
+            if( !File.Exists(installPath + loaderExe) ) {
                 Console.WriteLine("Unable to find the existing Loader.");
                 return;
             }
@@ -45,7 +45,7 @@ namespace Updater360
             while(true) {
                 Thread.Sleep(100);
                 try {
-                    using(var stream = File.OpenWrite(updatePath + loaderExe)) {
+                    using(var stream = File.OpenWrite(installPath + loaderExe)) {
                         stream.Close();
                         break;
                     }
@@ -59,7 +59,7 @@ namespace Updater360
                 // Skips the updater's own files, which are locked while it runs.
                 if( currentFile.Contains(@"Updater360.") ) continue;
                 
-                var localDest = updatePath + currentFile.Replace(localPath, "");
+                var localDest = installPath + currentFile.Replace(localPath, "");
                 // Without an update folder both paths are equal and the file is already in place.
                 if( localDest == currentFile ) continue;
                 
@@ -72,7 +72,7 @@ namespace Updater360
                 Console.Write($"Ok\n");
             }
             Console.WriteLine("Ok");
-            Process.Start(updatePath + loaderExe);
+            Process.Start(installPath + loaderExe);
         }
     }
 }
