@@ -22,6 +22,9 @@ lay_out() { # $1: folder; $2, $3: yes to put a Loader in the install, in its upd
 update() { # $1: folder; runs its updater from $2 within it (update/ when not given), output in $1.out
   MONO_IOMAP=all timeout 60 mono "$1/${2-update/}Updater360.exe" > "$1.out" 2>&1
 }
+started() { # $1: folder; prints the pid of the Loader that its updater started
+  sed -n 's/^Loader360 started (pid \([0-9]*\)).*/\1/p' "$1.out"
+}
 
 a=$tmp/a
 lay_out "$a" yes yes
@@ -30,7 +33,7 @@ old=$!
 for i in {1..50}; do grep -q started "$tmp/old.log" && break; sleep 0.1; done
 update "$a"
 kill $old 2>/dev/null; wait $old; stopped=$?
-new=$(sed -n 's/^Loader360 started (pid \([0-9]*\)).*/\1/p' "$a.out")
+new=$(started "$a")
 check update eval '[ $stopped = 137 ] && grep -q started "$tmp/old.log" && [ -n "$new" ] &&
   [ "$(readlink /proc/$new/exe)" = "$a/Loader360.exe" ] && cmp -s "/proc/$new/exe" "$a.before/update/Loader360.exe" &&
   [ "$(cat "$a/data.txt")" = new ] && [ "$(ls "$a/update")" = "$(ls "$a.before/update" | grep Updater360)" ]'
@@ -50,7 +53,7 @@ d=$tmp/d
 lay_out "$d" yes no
 cp "$d/update/Updater360.exe"* "$d/"
 update "$d" ""
-new=$(sed -n 's/^Loader360 started (pid \([0-9]*\)).*/\1/p' "$d.out")
+new=$(started "$d")
 check "no update folder" eval '[ -n "$new" ] && cmp -s "$d/Loader360.exe" "$d.before/Loader360.exe" && [ "$(cat "$d/data.txt")" = old ]'
 [ -n "$new" ] && kill $new
 
